@@ -1,0 +1,63 @@
+namespace Recognition.Interfaces
+{
+    /// <summary>
+    /// Defines errors types when the task has finished execution prematurely.
+    /// </summary>
+    public enum CancellationErrors
+    {
+        /// <summary>
+        /// The task finished successfully without canceling.
+        /// </summary>
+        NoError = 0,
+
+        /// <summary>
+        /// Authentication failure.
+        /// </summary>
+        AuthenticationFailure = 1,
+
+        /// <summary>
+        /// Bad request error.
+        /// </summary>
+        BadRequest = 2,
+
+        /// <summary>
+        /// Too many requests error.
+        /// </summary>
+        TooManyRequests = 3,
+
+        /// <summary>
+        /// Forbidden.
+        /// </summary>
+        Forbidden = 4,
+
+        /// <summary>
+        /// Connection to the service failed.
+        /// </summary>
+        ConnectionFailure = 5,
+
+        /// <summary>
+        /// Timemout error.
+        /// </summary>
+        ServiceTimeout = 6,
+
+        /// <summary>
+        /// An service error occurred.
+        /// </summary>
+        ServiceError = 7,
+
+        /// <summary>
+        /// Service unvailable error.
+        /// </summary>
+        ServiceUnavailable = 8,
+
+        /// <summary>
+        /// A runtime error occurred.
+        /// </summary>
+        RuntimeError = 9,
+
+        /// <summary>
+        /// Key service error.
+        /// </summary>
+        KeyServiceError = 10,
+    }
+}
