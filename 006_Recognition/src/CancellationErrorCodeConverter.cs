@@ -9,25 +9,25 @@ namespace Recognition
         /// <summary>
         /// Maps Speech SDK cancellation codes to this project's own enum so callers do not depend
         /// on the SDK type. RuntimeError and any code not listed here, including values added in
-        /// later SDK releases, map to UNKNOWN.
+        /// later SDK releases, map to RuntimeError.
         /// </summary>
         public static CancellationErrors ToCancellationErrors(CancellationErrorCode errorCode)
         {
-            CancellationErrors cancellationErrors = CancellationErrors.CANCELLATIONERRORCODE_UNKNOWN;
+            CancellationErrors cancellationErrors = CancellationErrors.RuntimeError;
 
             switch (errorCode)
             {
-                case CancellationErrorCode.NoError: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_NOERROR; break;
-                case CancellationErrorCode.AuthenticationFailure: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_AUTHENTICATIONFAILURE; break;
-                case CancellationErrorCode.BadRequest: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_BADREQUEST; break;
-                case CancellationErrorCode.TooManyRequests: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_TOOMANYREQUESTS; break;
-                case CancellationErrorCode.Forbidden: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_FORBIDDEN; break;
-                case CancellationErrorCode.ConnectionFailure: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_CONNECTIONFAILURE; break;
-                case CancellationErrorCode.ServiceTimeout: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_SERVICETIMEOUT; break;
-                case CancellationErrorCode.ServiceError: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_SERVICEERROR; break;
-                case CancellationErrorCode.ServiceUnavailable: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_SERVICEUNAVAILABLE; break;
+                case CancellationErrorCode.NoError: cancellationErrors= CancellationErrors.NoError; break;
+                case CancellationErrorCode.AuthenticationFailure: cancellationErrors= CancellationErrors.AuthenticationFailure; break;
+                case CancellationErrorCode.BadRequest: cancellationErrors= CancellationErrors.BadRequest; break;
+                case CancellationErrorCode.TooManyRequests: cancellationErrors= CancellationErrors.TooManyRequests; break;
+                case CancellationErrorCode.Forbidden: cancellationErrors= CancellationErrors.Forbidden; break;
+                case CancellationErrorCode.ConnectionFailure: cancellationErrors= CancellationErrors.ConnectionFailure; break;
+                case CancellationErrorCode.ServiceTimeout: cancellationErrors= CancellationErrors.ServiceTimeout; break;
+                case CancellationErrorCode.ServiceError: cancellationErrors= CancellationErrors.ServiceError; break;
+                case CancellationErrorCode.ServiceUnavailable: cancellationErrors= CancellationErrors.ServiceUnavailable; break;
                 case CancellationErrorCode.RuntimeError:
-                default: cancellationErrors= CancellationErrors.CANCELLATIONERRORCODE_UNKNOWN; break;
+                default: cancellationErrors= CancellationErrors.RuntimeError; break;
             }
         
             return cancellationErrors;

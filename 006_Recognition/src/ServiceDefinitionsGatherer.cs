@@ -10,9 +10,8 @@ using ServiceDef = ServiceDefinitionsClient.ServiceDefinitionClient;
 
 using ClientUtilities;
 
-using NetAccess = VoiceAssistant.Shared.Diagnostic.DiagnosticRecord.NetworkAccessibleSummary;
-using Utilities;
 using FSLogging;
+using Recognition.Log;
 
 namespace Recognition
 {
@@ -590,13 +589,6 @@ namespace Recognition
             if (!string.IsNullOrWhiteSpace(source.appId))
             {
                 destination.appId = source.appId;
-            }
-
-            // Language is overwritten when non-blank, so a wildcard override such as language "*"
-            // replaces a specific language with "*". The speech update never changes language.
-            if (!string.IsNullOrWhiteSpace(source.language))
-            {
-                destination.language = source.language;
             }
 
             if (!string.IsNullOrWhiteSpace(source.key))

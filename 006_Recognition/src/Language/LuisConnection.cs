@@ -5,6 +5,7 @@ namespace Recognition.Language
     using Microsoft.Azure.CognitiveServices.Language.LUIS.Runtime;
     using Microsoft.Azure.CognitiveServices.Language.LUIS.Runtime.Models;
     using Recognition.Interfaces;
+    using Recognition.Log;
     using System;
     using System.Diagnostics;
     using System.Net.Http;
@@ -191,16 +192,16 @@ namespace Recognition.Language
 
                 System.Collections.Generic.List<LuisEndpointServiceDefinition> luisEndpointServiceDefinitions = ServiceDefinitionsGatherer.Instance.GetLuisServiceDefinitions();
                 // Both null and an empty list mean there is nothing to match, so this cancels with
-                // NoServiceDefinitions instead of the generic error.
+                // KeyServiceError instead of the generic error.
                 if (luisEndpointServiceDefinitions == null || !luisEndpointServiceDefinitions.Any())
                 {
                     FSLogging.Logging.FSLogFatal(LogSpeechControl.General, $"No luis definitions found anywhere.");
                     this.LanguageRecognitionCanceled?.Invoke(this,
-                        new RecognitionCanceledEventArgs(CancellationErrors.NoServiceDefinitions));
+                        new RecognitionCanceledEventArgs(CancellationErrors.KeyServiceError));
                     return null;
                 }
                 // The return value is ignored here. A failure shows up as _luisClient still being
-                // null, which falls through to the ErrorCancellation at the end.
+                // null, which falls through to the RuntimeError at the end.
                 this.CreateClient(luisEndpointServiceDefinitions);
             }
 
@@ -232,9 +233,9 @@ namespace Recognition.Language
                 catch (System.Exception ex)
                 {
                     // Filter -- human usability
-                    var reason = CancellationErrors.ErrorCancellation;
+                    var reason = CancellationErrors.RuntimeError;
                     // Network-level HTTP failures are reported as ServiceTimeout. Every other
-                    // exception becomes the generic ErrorCancellation.
+                    // exception becomes the generic RuntimeError.
                     if (ex is HttpRequestException)
                     {
                         reason = CancellationErrors.ServiceTimeout;
@@ -270,7 +271,7 @@ namespace Recognition.Language
             }
 
             // This is reached when no client could be built or the service returned no response.
-            this.LanguageRecognitionCanceled?.Invoke(this, new RecognitionCanceledEventArgs(CancellationErrors.ErrorCancellation));
+            this.LanguageRecognitionCanceled?.Invoke(this, new RecognitionCanceledEventArgs(CancellationErrors.RuntimeError));
             return null;
         }
 

@@ -8,7 +8,7 @@ namespace Recognition.Language
     using System.Collections.ObjectModel;
     using System.Globalization;
     using System.Linq;
-    using VoiceAssistant.Shared;
+    using Recognition.Log;
 
     /// <summary>
     /// This is returned as a response from a recognition attempt

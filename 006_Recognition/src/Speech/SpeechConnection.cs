@@ -2,6 +2,7 @@ using FSLogging;
 using Microsoft.CognitiveServices.Speech;
 using Microsoft.CognitiveServices.Speech.Audio;
 using Recognition.Interfaces;
+using Recognition.Log;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -242,7 +243,7 @@ namespace Recognition.Speech
 				if ((definitions == null) || !definitions.Any())
 				{ 
 					Logging.FSLogFatal(LogSpeechControl.General, "No Speech definitions found anywhere.");
-					cancellationError = CancellationErrors.ServiceSetupFailed;
+					cancellationError = CancellationErrors.KeyServiceError;
 				}
 				else
 				{ CreateSpeechRecognizer(definitions); }

@@ -1,0 +1,11 @@
+namespace VoiceAssistant.Shared
+{
+    /// <summary>
+    /// Where a service definition came from.
+    /// </summary>
+    public enum ServiceDefinitionSource
+    {
+        KeyService,
+        OverridesFile
+    }
+}
