@@ -47,11 +47,12 @@ namespace IxvaDor.Forms
         public void ShowForm(Form form)
         {
             // TopLevel must be false before the form is added to the panel, because a top-level
-            // form cannot be added as a child control.
-            form.Show();
+            // form cannot be added as a child control. It is shown after that: a page shown as a
+            // top-level window first gets no TextChanged from typing under mono.
             form.Dock = DockStyle.Fill;
             form.TopLevel = false;
             form.TopMost = true;
+            form.Show();
             form.BringToFront();
             // The panel holds only one page at a time, so the previous page is removed before the
             // new one is added.

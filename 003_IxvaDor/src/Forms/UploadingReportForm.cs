@@ -128,7 +128,10 @@ namespace IxvaDor.Forms
         /// <param name="e"></param>
         private void OnUploadCompletedSuccessfully(object sender, AsyncCompletedEventArgs e)
         {
-            // This handler runs for failed uploads as well as successful ones.
+            // This handler runs for failed uploads as well as successful ones. A cancelled upload
+            // ends here too, once the user has closed the program.
+            if (e.Cancelled)
+                return;
             if (e.Error != null)
             {
                 // Write the upload error file

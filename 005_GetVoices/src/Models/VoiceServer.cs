@@ -128,7 +128,9 @@ namespace GetVoices.Models
         // Expects <configuration><voiceservermanifest path="..."/></configuration>. A missing node
         // or attribute throws, and Connect then fails.
         var versionNode = xmlDoc.SelectSingleNode("/configuration/voiceservermanifest");
-        return versionNode.Attributes["path"].Value;
+        // A relative file path is read beside the executable, like GetVoices.xml itself.
+        string path = versionNode.Attributes["path"].Value;
+        return Uri.IsWellFormedUriString (path, UriKind.Absolute) ? path : Path.Combine (exePath, path);
       }
       catch (Exception _)
       {
