@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Microsoft.Diagnostics.Tracing.Session
 {
-    public class TraceEventSession : IDisposable
+    public class TraceEventSession
     {
         private readonly string m_fileName;
         private readonly object m_lock = new object();
@@ -16,13 +16,10 @@ namespace Microsoft.Diagnostics.Tracing.Session
 
         public TraceEventSession(string sessionName, string fileName)
         {
-            SessionName = sessionName;
             m_fileName = fileName;
             File.WriteAllText(fileName, "");
             IsActive = true;
         }
-
-        public string SessionName { get; private set; }
 
         public bool IsActive { get; private set; }
 
@@ -37,19 +34,11 @@ namespace Microsoft.Diagnostics.Tracing.Session
             return true;
         }
 
-        public bool Stop(bool noThrow = false)
+        public void Stop()
         {
-            if (!IsActive)
-                return false;
             IsActive = false;
             if (m_listener != null)
                 m_listener.Dispose();
-            return true;
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         internal void Write(EventWrittenEventArgs e)
