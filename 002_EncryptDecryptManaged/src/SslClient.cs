@@ -189,13 +189,11 @@ namespace EncryptDecryptManaged
                     return false;
                 }
             }
-            else
+
+            if (sslPolicyErrors != SslPolicyErrors.None)
             {
-                if (sslPolicyErrors != SslPolicyErrors.None)
-                {
-                    this.CertificateValidation = CertificateValidationResult.PolicyErrors;
-                    return false;
-                }
+                this.CertificateValidation = CertificateValidationResult.PolicyErrors;
+                return false;
             }
 
             this.CertificateValidation = CertificateValidationResult.Passed;

@@ -158,9 +158,9 @@ namespace EncryptDecryptManaged
 
             try
             {
-                int bytes = ssl.Read(lengthBuffer, 0, lengthBuffer.Length);
+                lengthBuffer = ReadPayload(ssl, lengthBuffer.Length);
 
-                if (bytes == 0)
+                if (lengthBuffer == null)
                 {
                     return SslStreamEncryptionErrors.E_PEER_DISCONNECT;
                 }
@@ -292,9 +292,9 @@ namespace EncryptDecryptManaged
 
             try
             {
-                int bytes = stream.Read(lengthBuffer, 0, lengthBuffer.Length);
+                lengthBuffer = ReadPayload(stream, lengthBuffer.Length);
 
-                if (bytes == 0)
+                if (lengthBuffer == null)
                 {
                     return SslStreamEncryptionErrors.E_PEER_DISCONNECT;
                 }

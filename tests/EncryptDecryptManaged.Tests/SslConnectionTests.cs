@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -128,6 +130,33 @@ namespace EncryptDecryptManaged.Tests
         }
 
         [Fact]
+        public void AValidatingClientRefusesATrustedCertificateForAnotherHost()
+        {
+            using (RSA key = RSA.Create(2048))
+            using (X509Certificate2 created = new CertificateRequest("CN=OtherHost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)))
+            using (X509Certificate2 certificate = new X509Certificate2(created.Export(X509ContentType.Pfx)))
+            using (X509Store root = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                root.Open(OpenFlags.ReadWrite);
+                root.Add(created);
+                try
+                {
+                    Connect();
+                    Task<uint> secure = OnOwnThread(() => server.Encrypt(certificate, EncryptionProtocol.Tls12));
+
+                    Assert.Equal(E_SSL_AUTHENTICATION_FAILED, client.Encrypt(EncryptionProtocol.Tls12, true));
+                    secure.Wait(Timeout);
+                    Assert.Equal(SslClient.CertificateValidationResult.PolicyErrors, client.CertificateValidation);
+                }
+                finally
+                {
+                    root.Remove(created);
+                }
+            }
+        }
+
+        [Fact]
         public void PlainMessagesUseTheSameFramingBeforeEncryption()
         {
             Connect();
@@ -144,6 +173,28 @@ namespace EncryptDecryptManaged.Tests
             Assert.Equal(S_OK, server.ReadConnection(out data));
             Assert.Equal("back", Encoding.UTF8.GetString(data));
             Assert.Equal(E_EMPTY_BUFFER, server.WriteConnection(new byte[0]));
+        }
+
+        [Fact]
+        public void ALengthHeaderArrivingInTwoPartsIsReadWhole()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+            TcpClient peer = new TcpClient(Host, ((IPEndPoint)listener.LocalEndpoint).Port) { NoDelay = true };
+            Assert.Equal(S_OK, client.Attach(accept.Result));
+            listener.Stop();
+
+            byte[] message = BitConverter.GetBytes(5).Concat(Bytes("hello")).ToArray();
+            byte[] data = null;
+            peer.GetStream().Write(message, 0, 2);
+            Task<uint> read = OnOwnThread(() => client.ReadConnection(out data));
+            Thread.Sleep(200);
+            peer.GetStream().Write(message, 2, message.Length - 2);
+
+            Assert.Equal(S_OK, read.Result);
+            Assert.Equal("hello", Encoding.UTF8.GetString(data));
+            peer.Close();
         }
 
         [Fact]
