@@ -7,7 +7,7 @@ using Microsoft.CognitiveServices.Speech.Audio;
 
 namespace Microsoft.CognitiveServices.Speech
 {
-    public sealed class KeywordRecognizer
+    public sealed class KeywordRecognizer : IDisposable
     {
         private readonly AudioConfig _audioConfig;
         private CancellationTokenSource _listening = new CancellationTokenSource();
@@ -55,6 +55,11 @@ namespace Microsoft.CognitiveServices.Speech
         {
             _listening.Cancel();
             return Task.CompletedTask;
+        }
+
+        public void Dispose()
+        {
+            _listening.Cancel();
         }
     }
 }

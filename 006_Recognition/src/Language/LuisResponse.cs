@@ -43,7 +43,7 @@ namespace Recognition.Language
         public IReadOnlyDictionary<string, double?> GetIntents()
         {
             Dictionary<string, double?> intents = new Dictionary<string, double?>();
-            foreach (var kvp in _prediction?.Intents)
+            foreach (var kvp in _prediction?.Intents ?? new Dictionary<string, Intent>())
             {
                 // Keys come from a dictionary, so Add cannot hit a duplicate.
                 intents.Add(kvp.Key, kvp.Value.Score);

@@ -197,6 +197,7 @@ namespace Recognition.Speech
 			{
 				_keywordRecognizer.Recognized	-= OnKeywordRecognizerRecognized;
 				_keywordRecognizer.Canceled		-= OnKeywordRecognizerCanceled;
+				_keywordRecognizer.Dispose();
 				_keywordRecognizer				= null;
 			}
 		}
@@ -256,7 +257,7 @@ namespace Recognition.Speech
 					{
 						// Keyword listening stops before the phrase is captured. It is re-armed at
 						// the end of this method, whether recognition succeeded or was cancelled.
-						InternalStopKeywordRecognitionAsync(); 
+						await InternalStopKeywordRecognitionAsync().ConfigureAwait(false);
 						await _speechRecognizer.RecognizeOnceAsync().ConfigureAwait(false);
 					}
 					catch (Exception exp)
@@ -406,7 +407,7 @@ namespace Recognition.Speech
 				Logging.FSLog(LogSpeechControl.General, "Wake word is recognized, but client has requested to ignore.");
 				InternalStartKeywordRecognizeAsync();
 			}
-			else { RecognizeOnceAsync().Wait(); }
+			else { Task.Run(() => RecognizeOnceAsync()); }
 		}
 		private void OnKeywordRecognizerCanceled(object sender, SpeechRecognitionCanceledEventArgs e)
 		{
@@ -461,10 +462,10 @@ namespace Recognition.Speech
 		}
 
 		/// <summary>
-		/// Dispose only resets configuration and the shared gatherer. Microphone and recognizers
-		/// are released by Disable.
+		/// Dispose releases the microphone and recognizers, then resets configuration and the shared
+		/// gatherer.
 		/// </summary>
-		public void Dispose() { Destroy(); }
+		public void Dispose() { Disable(); Destroy(); }
 
 		private const string										_keywordsDir = "Keywords";
 		private const string										_keywordsConfigFile = "Keywords.xml";
