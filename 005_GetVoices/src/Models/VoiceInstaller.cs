@@ -52,7 +52,7 @@ namespace GetVoices.Models
       {
         Logging.FSLogError (Logger.General, "An error occurred while attempting to initialize the VoiceInstaller.");
         Logging.FSLogError (Logger.General, ex);
-        m_installerPipe.Close ();
+        m_installerPipe?.Close ();
         throw;
       }
     }

@@ -35,6 +35,7 @@ namespace GetVoices.Models
     /// </summary>
     public bool Connect ()
     {
+      m_httpStatusCode = null;
       try
       {
         // Get the manifest path.

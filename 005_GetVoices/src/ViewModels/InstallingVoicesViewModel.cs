@@ -165,10 +165,11 @@ namespace GetVoices.ViewModels
             }
             catch (Exception ex)
             {
-                // The exception is only logged, with no error shown; the short count makes the
-                // result false, so Succeeded does not fire.
+                // The exception is logged and shown; the short count makes the result false, so
+                // Succeeded does not fire.
                 Logging.FSLogError(Logger.General, "An error occurred while installing a voice.");
                 Logging.FSLogError(Logger.General, ex);
+                RaiseRequestShowError(new RequestShowErrorEventArgs(GenericErrorTitle, GenericError));
             }
 
             // This is reset even after an exception, because the catch above swallows it.
