@@ -50,8 +50,8 @@ namespace IxvaDor
             {
                 // Obtain default language from our OS.
                 string currLocale = AppLocalization.GetThreeLetterLanguageCode(CultureInfo.CurrentCulture);
-                FSLogging.Logging.FSLogInformation(Logger.General, "No language passed by command-line." +
-                                                         "Using region language", currLocale);
+                FSLogging.Logging.FSLogInformation(Logger.General, "No language passed by command-line. " +
+                                                         "Using region language {0}", currLocale);
 
                 AppLocalization.InitializeLocalization(AppLocalization.FallbackToSupportedThreeLettersAbbrev(currLocale));
             }

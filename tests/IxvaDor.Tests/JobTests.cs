@@ -55,11 +55,11 @@ namespace IxvaDor.Tests
                 ContinuousLogging.StartLoggingSession();
                 ParentForm parent = Ui.ShowParent();
                 Ui.Find<Button>(Ui.Page(parent), "ContinueButton").PerformClick();
-                var collection = (CollectionForm)Ui.Page(parent);
+                var progressBar = Ui.Find<ProgressBar>((CollectionForm)Ui.Page(parent), "ProgressBar");
 
                 Ui.PumpUntil(() => Ui.Page(parent) is UploadForm);
 
-                Assert.Equal(100, Ui.Find<ProgressBar>(collection, "ProgressBar").Value);
+                Assert.Equal(100, progressBar.Value);
                 string[] files = Directory.GetFiles(parent.GetReportPath()).Select(Path.GetFileName).ToArray();
                 Assert.Contains("System.txt", files);
                 Assert.Contains("Application.txt", files);
@@ -191,6 +191,62 @@ namespace IxvaDor.Tests
                 Assert.True(File.Exists(Path.Combine(parent.GetReportPath(), "UploadError.txt")));
                 Directory.Delete(parent.GetReportPath(), true);
             });
+        }
+
+        [Fact]
+        public void AnAddressThatIsNoUrlShowsTheUploadErrorBoxAndCloses()
+        {
+            TestEnvironment.SetUrlOverride("127.0.0.1 port 5080");
+            Ui.Run(() =>
+            {
+                ContinuousLogging.StartLoggingSession();
+                ParentForm parent = Ui.ShowParent();
+                UploadForm upload = Ui.Collect(parent);
+                Ui.Find<TextBox>(upload, "EmailTextBox").Text = "jane@example.com";
+                Task<string[]> box = Ui.AnswerMessageBox(DialogResult.OK);
+
+                Ui.Find<Button>(upload, "UploadButton").PerformClick();
+                Ui.PumpUntil(() => box.IsCompleted);
+
+                Assert.Contains("Invalid URI", box.Result[1]);
+                Ui.PumpUntil(() => !parent.Visible);
+                Directory.Delete(parent.GetReportPath(), true);
+            });
+        }
+
+        [Fact]
+        public void AReportThatCannotBeZippedShowsTheZippingErrorBoxAndKeepsItsErrorFile()
+        {
+            // A folder in the zip's place makes zipping fail.
+            string zip = Path.Combine(Path.GetTempPath(), "Report.zip");
+            File.Delete(zip);
+            Directory.CreateDirectory(zip);
+            TestEnvironment.SetUrlOverride("http://127.0.0.1:" + TestEnvironment.FreePort());
+            try
+            {
+                Ui.Run(() =>
+                {
+                    ContinuousLogging.StartLoggingSession();
+                    ParentForm parent = Ui.ShowParent();
+                    UploadForm upload = Ui.Collect(parent);
+                    Ui.Find<TextBox>(upload, "EmailTextBox").Text = "jane@example.com";
+                    Task<string[]> box = Ui.AnswerMessageBox(DialogResult.OK);
+
+                    Ui.Find<Button>(upload, "UploadButton").PerformClick();
+                    Ui.PumpUntil(() => box.IsCompleted);
+
+                    Assert.Equal(Localized("An error has occurred while zipping the report, and this application must close..."), box.Result[1]);
+                    Ui.PumpUntil(() => !parent.Visible);
+                    // No upload of the missing zip follows to write its own error over this one.
+                    Thread.Sleep(500);
+                    Assert.Contains("Report.zip", File.ReadAllText(Path.Combine(parent.GetReportPath(), "UploadError.txt")));
+                    Directory.Delete(parent.GetReportPath(), true);
+                });
+            }
+            finally
+            {
+                Directory.Delete(zip);
+            }
         }
 
         [Fact]

@@ -55,9 +55,13 @@ namespace IxvaDor.Forms
             form.Show();
             form.BringToFront();
             // The panel holds only one page at a time, so the previous page is removed before the
-            // new one is added.
+            // new one is added, and disposed after that.
+            Control[] previous = new Control[FormContainer.Controls.Count];
+            FormContainer.Controls.CopyTo(previous, 0);
             FormContainer.Controls.Clear();
             FormContainer.Controls.Add(form);
+            foreach (Control page in previous)
+                page.Dispose();
             Activate();
         }
 

@@ -69,6 +69,7 @@ namespace IxvaDor.Forms
             // DoWork runs on a worker thread, so zipping and uploading never block the UI.
             // Anything they touch on a control must go through Invoke.
             uploadThread.DoWork += (StartUploadAsync);
+            uploadThread.RunWorkerCompleted += OnUploadThreadCompleted;
         }
 
         /// <summary>
@@ -91,8 +92,20 @@ namespace IxvaDor.Forms
         {
             // Zip the report
             ZipReport();
-            // Upload the report
-            UploadReport();
+            // Upload the report, unless zipping failed and the application is closing
+            if (m_zipReportPath != null)
+                UploadReport();
+        }
+
+        /// <summary>
+        /// Function to be called when the upload thread has ended. Shows an error that it threw.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void OnUploadThreadCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+                UploadingReportExceptionDialog(e.Error.Message);
         }
 
         /// <summary>
@@ -242,6 +255,7 @@ namespace IxvaDor.Forms
             }
             catch (Exception err)
             {
+                m_zipReportPath = null;
                 m_parent.WriteErrorFileToReport(err.Message);
                 // This catch block runs on the worker thread, so the dialog is marshalled to the
                 // UI thread.
