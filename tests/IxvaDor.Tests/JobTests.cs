@@ -178,15 +178,10 @@ namespace IxvaDor.Tests
             {
                 ContinuousLogging.StartLoggingSession();
                 ParentForm parent = Ui.ShowParent();
-                UploadForm upload = Ui.Collect(parent);
-                Ui.Find<TextBox>(upload, "EmailTextBox").Text = "jane@example.com";
-                Task<string[]> box = Ui.AnswerMessageBox(DialogResult.OK);
+                string[] box = UploadAnsweringTheBox(parent);
 
-                Ui.Find<Button>(upload, "UploadButton").PerformClick();
-                Ui.PumpUntil(() => box.IsCompleted);
-
-                Assert.Equal("Erreur de l'outil d'assistance NordaVo", box.Result[0]);
-                Assert.StartsWith("Une erreur s'est produite lors de l'envoi du rapport", box.Result[1]);
+                Assert.Equal("Erreur de l'outil d'assistance NordaVo", box[0]);
+                Assert.StartsWith("Une erreur s'est produite lors de l'envoi du rapport", box[1]);
                 Ui.PumpUntil(() => !parent.Visible);
                 Assert.True(File.Exists(Path.Combine(parent.GetReportPath(), "UploadError.txt")));
                 Directory.Delete(parent.GetReportPath(), true);
@@ -201,14 +196,9 @@ namespace IxvaDor.Tests
             {
                 ContinuousLogging.StartLoggingSession();
                 ParentForm parent = Ui.ShowParent();
-                UploadForm upload = Ui.Collect(parent);
-                Ui.Find<TextBox>(upload, "EmailTextBox").Text = "jane@example.com";
-                Task<string[]> box = Ui.AnswerMessageBox(DialogResult.OK);
+                string[] box = UploadAnsweringTheBox(parent);
 
-                Ui.Find<Button>(upload, "UploadButton").PerformClick();
-                Ui.PumpUntil(() => box.IsCompleted);
-
-                Assert.Contains("Invalid URI", box.Result[1]);
+                Assert.Contains("Invalid URI", box[1]);
                 Ui.PumpUntil(() => !parent.Visible);
                 Directory.Delete(parent.GetReportPath(), true);
             });
@@ -228,14 +218,9 @@ namespace IxvaDor.Tests
                 {
                     ContinuousLogging.StartLoggingSession();
                     ParentForm parent = Ui.ShowParent();
-                    UploadForm upload = Ui.Collect(parent);
-                    Ui.Find<TextBox>(upload, "EmailTextBox").Text = "jane@example.com";
-                    Task<string[]> box = Ui.AnswerMessageBox(DialogResult.OK);
+                    string[] box = UploadAnsweringTheBox(parent);
 
-                    Ui.Find<Button>(upload, "UploadButton").PerformClick();
-                    Ui.PumpUntil(() => box.IsCompleted);
-
-                    Assert.Equal(Localized("An error has occurred while zipping the report, and this application must close..."), box.Result[1]);
+                    Assert.Equal(Localized("An error has occurred while zipping the report, and this application must close..."), box[1]);
                     Ui.PumpUntil(() => !parent.Visible);
                     // No upload of the missing zip follows to write its own error over this one.
                     Thread.Sleep(500);
@@ -340,6 +325,20 @@ namespace IxvaDor.Tests
                 parent.Invoke(new MethodInvoker(parent.Close));
                 Assert.True(program.Wait(Ui.Timeout));
             }
+        }
+
+        /// <summary>
+        /// Collects the report, uploads it under an e-mail and answers the message box that follows.
+        /// </summary>
+        private static string[] UploadAnsweringTheBox(ParentForm parent)
+        {
+            UploadForm upload = Ui.Collect(parent);
+            Ui.Find<TextBox>(upload, "EmailTextBox").Text = "jane@example.com";
+            Task<string[]> box = Ui.AnswerMessageBox(DialogResult.OK);
+
+            Ui.Find<Button>(upload, "UploadButton").PerformClick();
+            Ui.PumpUntil(() => box.IsCompleted);
+            return box.Result;
         }
 
         private static string Localized(string message)
