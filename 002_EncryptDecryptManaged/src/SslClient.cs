@@ -181,9 +181,9 @@ namespace EncryptDecryptManaged
                 }
             }
 
-            if (certificate is X509Certificate2)
+            if (certificate is X509Certificate2 certificate2)
             {
-                if (!(certificate as X509Certificate2).Verify())
+                if (!certificate2.Verify())
                 {
                     this.CertificateValidation = CertificateValidationResult.VerifyFailed;
                     return false;

@@ -190,7 +190,7 @@ namespace EncryptDecryptManaged
 
             try
             {
-                lengthBuffer = ReadPayload(ssl, length);
+                data = ReadPayload(ssl, length);
             }
             catch (Exception e)
             {
@@ -198,12 +198,10 @@ namespace EncryptDecryptManaged
                 return SslStreamEncryptionErrors.E_READ_FAILED;
             }
 
-            if (lengthBuffer == null)
+            if (data == null)
             {
                 return SslStreamEncryptionErrors.E_PEER_DISCONNECT;
             }
-
-            data = lengthBuffer;
 
             return SslStreamEncryptionErrors.S_OK;
         }
@@ -324,7 +322,7 @@ namespace EncryptDecryptManaged
 
             try
             {
-                lengthBuffer = ReadPayload(stream, length);
+                data = ReadPayload(stream, length);
             }
             catch (Exception e)
             {
@@ -332,12 +330,10 @@ namespace EncryptDecryptManaged
                 return SslStreamEncryptionErrors.E_READ_FAILED;
             }
 
-            if (lengthBuffer == null)
+            if (data == null)
             {
                 return SslStreamEncryptionErrors.E_PEER_DISCONNECT;
             }
-
-            data = lengthBuffer;
 
             return SslStreamEncryptionErrors.S_OK;
         }
@@ -407,7 +403,7 @@ namespace EncryptDecryptManaged
         protected SslStream m_ssl;
 
         private string m_lastError = "";
-        private object m_lastErrorLock { get; } = new object();
+        private readonly object m_lastErrorLock = new object();
         private uint m_lastErrorCode = 0;
 
         private CancellationTokenSource m_cancellationToken;
@@ -527,13 +523,9 @@ namespace EncryptDecryptManaged
         {
             lock (m_connectionLock)
             {
-                m_cancellationToken = null;
+                m_cancellationToken = new CancellationTokenSource();
 
-                CancellationTokenSource dummy = new CancellationTokenSource();
-
-                dummy.Token.Register(cancellationAction);
-
-                m_cancellationToken = dummy;
+                m_cancellationToken.Token.Register(cancellationAction);
 
                 return m_cancellationToken;
             }
