@@ -28,25 +28,25 @@ namespace EncryptDecryptManaged.Example
             using (SslServer server = new SslServer())
             using (SslClient client = new SslClient())
             {
-                Console.WriteLine("1. Connect");
+                Console.WriteLine("Connect");
                 Task<uint> accept = Task.Run(() => server.Connect(port, Timeout));
                 Show("client Connect", ConnectWhenListening(client, port));
                 Show("server Connect", accept.Result);
                 Show("client Connect again", client.Connect(Host, port, Timeout));
                 Console.WriteLine($"   server {server.LocalEndPoint} <-> {server.RemoteEndPoint} client");
 
-                Console.WriteLine("4. Plain messages");
+                Console.WriteLine("Plain messages");
                 Show("client WriteConnection", client.WriteConnection(Encoding.UTF8.GetBytes("hello in plain text")));
                 Show("server ReadConnection", server.ReadConnection(out data), data);
                 Show("server Read before Encrypt", server.Read(out data));
 
-                Console.WriteLine("2. Secure the connection");
+                Console.WriteLine("Secure the connection");
                 Task<uint> secure = Task.Run(() => server.Encrypt(EncryptionProtocol.Tls12));
                 Show("client Encrypt(Tls12, validateCertificate: false)", client.Encrypt(EncryptionProtocol.Tls12, false));
                 Show("server Encrypt(Tls12) with a CryptoExtension certificate", secure.Result);
                 Console.WriteLine($"   client CertificateValidation: {client.CertificateValidation}");
 
-                Console.WriteLine("3. Encrypted messages");
+                Console.WriteLine("Encrypted messages");
                 Show("client Write", client.Write(Encoding.UTF8.GetBytes("hello over TLS")));
                 Show("server Read", server.Read(out data), data);
                 byte[] large = Enumerable.Range(0, 100 * 1024).Select(i => (byte)i).ToArray();
@@ -55,14 +55,14 @@ namespace EncryptDecryptManaged.Example
                 Console.WriteLine($"   the 100 KiB arrived whole: {data != null && data.SequenceEqual(large)}");
                 Show("client Write empty buffer", client.Write(new byte[0]));
 
-                Console.WriteLine("6. Disconnect");
+                Console.WriteLine("Disconnect");
                 client.Disconnect();
                 Console.WriteLine($"   client Connected: {client.Connected}, Encrypted: {client.Encrypted}");
                 Show("server Read after the client left", server.Read(out data));
                 server.Dispose();
                 Show("server Read after Dispose", server.Read(out data));
 
-                Console.WriteLine("2. A validating client refuses the self-signed certificate");
+                Console.WriteLine("A validating client refuses the self-signed certificate");
                 accept = Task.Run(() => server.Connect(port, Timeout));
                 Show("client Connect", ConnectWhenListening(client, port));
                 Show("server Connect", accept.Result);
@@ -74,7 +74,7 @@ namespace EncryptDecryptManaged.Example
                 server.Disconnect();
                 client.Disconnect();
 
-                Console.WriteLine("5. Attach");
+                Console.WriteLine("Attach");
                 TcpListener listener = new TcpListener(IPAddress.Any, port);
                 listener.Start();
                 Task<TcpClient> accepted = listener.AcceptTcpClientAsync();
@@ -93,7 +93,7 @@ namespace EncryptDecryptManaged.Example
                 server.Disconnect();
                 client.Disconnect();
 
-                Console.WriteLine("1. Timeouts");
+                Console.WriteLine("Timeouts");
                 Show("server Connect with no client (1 s)", server.Connect(port, 1000));
                 Show("client Connect with no server", client.Connect(Host, port, Timeout));
                 Console.WriteLine($"   FAILED: {client.LastErrorCode.FAILED()}, LastErrorCode: {client.LastErrorCode:X8}");
