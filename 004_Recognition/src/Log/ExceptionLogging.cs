@@ -17,9 +17,9 @@ namespace Recognition.Log
                 Log("InnerException", ex.InnerException);
                 // Fault details carry the server-side error, which the fault's own message and
                 // trace may not show.
-                if (ex is FaultException<ExceptionDetail>)
+                if (ex is FaultException<ExceptionDetail> fault)
                 {
-                    Log("ExceptionDetail", (ex as FaultException<ExceptionDetail>).Detail);
+                    Log("ExceptionDetail", fault.Detail);
                 }
             }
         }
