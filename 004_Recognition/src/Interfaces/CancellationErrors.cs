@@ -1,7 +1,7 @@
 namespace Recognition.Interfaces
 {
     /// <summary>
-    /// Defines errors types when the task has finished execution prematurely.
+    /// Defines error types when the task has finished execution prematurely.
     /// </summary>
     public enum CancellationErrors
     {
@@ -36,17 +36,17 @@ namespace Recognition.Interfaces
         ConnectionFailure = 5,
 
         /// <summary>
-        /// Timemout error.
+        /// Timeout error.
         /// </summary>
         ServiceTimeout = 6,
 
         /// <summary>
-        /// An service error occurred.
+        /// A service error occurred.
         /// </summary>
         ServiceError = 7,
 
         /// <summary>
-        /// Service unvailable error.
+        /// Service unavailable error.
         /// </summary>
         ServiceUnavailable = 8,
 
