@@ -50,10 +50,10 @@ namespace GetVoices.ViewModels.Behaviors
             FrameworkElement element = d as FrameworkElement;
             if (element != null)
             {
-                bool flag = (bool)e.NewValue;
+                bool interruptOnFocus = (bool)e.NewValue;
                 // WPF calls this only when the value actually changes, so setting true twice does
                 // not subscribe twice.
-                if (flag)
+                if (interruptOnFocus)
                 {
                     element.GotFocus += InterruptAudioSample;
                 }
