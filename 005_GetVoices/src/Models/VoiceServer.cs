@@ -110,7 +110,7 @@ namespace GetVoices.Models
           }
         }
       }
-      catch (Exception _)
+      catch (Exception)
       {
         Logging.FSLogError (Logger.General, "Error parsing the server manifest file.");
         throw;
@@ -133,7 +133,7 @@ namespace GetVoices.Models
         string path = versionNode.Attributes["path"].Value;
         return Uri.IsWellFormedUriString (path, UriKind.Absolute) ? path : Path.Combine (exePath, path);
       }
-      catch (Exception _)
+      catch (Exception)
       {
         Logging.FSLogError (Logger.General, "Failed to get the manifest path from GetVoices.xml.");
         throw;
