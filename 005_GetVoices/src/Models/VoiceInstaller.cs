@@ -35,7 +35,7 @@ namespace GetVoices.Models
                                                      PipeTransmissionMode.Message, PipeOptions.Asynchronous);
         // Listening starts before the helper is launched so that its connect attempt finds the
         // pipe ready.
-        IAsyncResult waitSignal = m_installerPipe.BeginWaitForConnection(new AsyncCallback(WaitForConnectionCallBack), this);
+        m_installerPipe.BeginWaitForConnection(new AsyncCallback(WaitForConnectionCallBack), this);
 
         // Start the worker process.
         StartWorkerProcess ();
