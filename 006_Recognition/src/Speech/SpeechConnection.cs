@@ -131,11 +131,11 @@ namespace Recognition.Speech
 			Logging.FSLogInformation(LogSpeechControl.General, "SpeechConnection Enable - KeyRegion: " + speechEndpointServiceDefinition.subscriptionKeyRegion);
 			// The key and region come from the selected definition. Only the region is logged
 			// above.
-			SpeechConfig s_speechConfig = SpeechConfig.FromSubscription(speechEndpointServiceDefinition.subscriptionKey, speechEndpointServiceDefinition.subscriptionKeyRegion);
-			s_speechConfig.SpeechRecognitionLanguage = _recognitionLanguage;
+			SpeechConfig speechConfig = SpeechConfig.FromSubscription(speechEndpointServiceDefinition.subscriptionKey, speechEndpointServiceDefinition.subscriptionKeyRegion);
+			speechConfig.SpeechRecognitionLanguage = _recognitionLanguage;
 			try
 			{
-				_speechRecognizer = new SpeechRecognizer(s_speechConfig, _audioConfig);
+				_speechRecognizer = new SpeechRecognizer(speechConfig, _audioConfig);
 			}
 			catch (Exception exp)
 			{
