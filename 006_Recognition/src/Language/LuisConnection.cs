@@ -264,8 +264,7 @@ namespace Recognition.Language
 
                     // The language passed on is the one the endpoint was chosen for, so the
                     // response culture matches the model that answered.
-                    var response = new LuisResponse(message, _predictionLanguage, predictionResponse);
-                    return response;
+                    return new LuisResponse(message, _predictionLanguage, predictionResponse);
                 }
 
             }
