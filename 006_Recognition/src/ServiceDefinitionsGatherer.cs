@@ -691,19 +691,19 @@ namespace Recognition
             try
             {
 
-                var connStateUtil = new DiagnosticRecord.ConnectionsDiagnosticSection();
+                var connections = new DiagnosticRecord.ConnectionsDiagnosticSection();
 
-                bool connectedToET = false;
+                bool connectedToInternet = false;
                 // A negative result means the check itself failed. Connectivity is then reported
                 // as false rather than left undetermined.
-                int result = NetworkHelper.GetIsConnectedToInternet(out connectedToET);
+                int result = NetworkHelper.GetIsConnectedToInternet(out connectedToInternet);
                 if (result < 0)
                 {
                     Logging.FSLogError(LogSpeechControl.General, "Failed to determine if connected to the internet. Error: 0x" + result.ToString("X"));
                     // default to no connection
-                    connectedToET = false;
+                    connectedToInternet = false;
                 }
-                connStateUtil.InternetConnected = connectedToET;
+                connections.InternetConnected = connectedToInternet;
        
                 List<DiagnosticRecord.ConnectionsDiagnosticSection.LanguageRecognitionServiceInfo> languageRecognitionServicesInfo = new
                     List<DiagnosticRecord.ConnectionsDiagnosticSection.LanguageRecognitionServiceInfo>();
@@ -711,11 +711,11 @@ namespace Recognition
                     List<DiagnosticRecord.ConnectionsDiagnosticSection.SpeechRecognitionServiceInfo>();
                 string keyServiceEnvironmentStr;
                 Instance.GetEndpointDiagnosticInfo(ref languageRecognitionServicesInfo, ref speechRecognitionServicesInfo, out keyServiceEnvironmentStr);
-                connStateUtil.LanguageRecognitionServices = languageRecognitionServicesInfo;
-                connStateUtil.SpeechRecognitionServices = speechRecognitionServicesInfo;
-                connStateUtil.KeyServiceEnvironment = keyServiceEnvironmentStr;
+                connections.LanguageRecognitionServices = languageRecognitionServicesInfo;
+                connections.SpeechRecognitionServices = speechRecognitionServicesInfo;
+                connections.KeyServiceEnvironment = keyServiceEnvironmentStr;
 
-                record.Connections = connStateUtil;
+                record.Connections = connections;
             }
             catch (Exception ex)
             {

@@ -255,10 +255,10 @@ namespace Recognition.Language
                         FSLogging.Logging.FSLog(LogSpeechControl.General, $"{intent.Key}:{intent.Value.Score}");
                     }
 
-                    foreach (var v in predictionResponse?.Prediction?.Entities)
+                    foreach (var entity in predictionResponse?.Prediction?.Entities)
                     {
 
-                        FSLogging.Logging.FSLog(LogSpeechControl.General, $"{v.Key}:{v.Value}");
+                        FSLogging.Logging.FSLog(LogSpeechControl.General, $"{entity.Key}:{entity.Value}");
                     }
                     #endregion
 

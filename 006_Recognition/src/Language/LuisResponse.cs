@@ -159,7 +159,7 @@ namespace Recognition.Language
                 return null;
             }
 
-            Dictionary<string, IReadOnlyList<EntityInfo>> edict = new Dictionary<string, IReadOnlyList<EntityInfo>>();
+            Dictionary<string, IReadOnlyList<EntityInfo>> entitiesDict = new Dictionary<string, IReadOnlyList<EntityInfo>>();
             foreach(var kvp in instanceJson)
             {
                 string entityName = kvp.Key;
@@ -175,10 +175,10 @@ namespace Recognition.Language
                     entityList.Add(entityInfo);
                 }
 
-                edict.Add(entityName, entityList);
+                entitiesDict.Add(entityName, entityList);
             }
 
-            return edict;
+            return entitiesDict;
         }
 
         private bool ExtractEntityValuesFromStringList(string entityName, JArray entityValueArrayJSON, Dictionary<string, IReadOnlyList<EntityInfo>> entitiesDict)
