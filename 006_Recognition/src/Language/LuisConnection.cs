@@ -27,21 +27,21 @@ namespace Recognition.Language
 
         private LUISRuntimeClient _luisClient;
 
-        #region ISpeechRecognition
+        #region ILanguageRecognition
 
 
         /// <summary>
-        /// Occurs when [speech recognition started].
+        /// Occurs when [language recognition started].
         /// </summary>
         public event System.EventHandler LanguageRecognitionStarted;
 
         /// <summary>
-        /// Occurs when [speech recognition stopped].
+        /// Occurs when [language recognition stopped].
         /// </summary>
         public event System.EventHandler LanguageRecognitionStopped;
 
         /// <summary>
-        /// Occurs when [speech recognition canceled].
+        /// Occurs when [language recognition canceled].
         /// </summary>
         public event System.EventHandler<RecognitionCanceledEventArgs> LanguageRecognitionCanceled;
 
