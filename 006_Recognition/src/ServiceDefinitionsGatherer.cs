@@ -302,7 +302,7 @@ namespace Recognition
             try
             {
                 MergeSpeechEndpointsFromOverridesFile(AdditionalVoiceAssistantSettings.Instance.GetSpeechEndpointSettings());
-                MergeLuisEndpointsFromOveridesFile(AdditionalVoiceAssistantSettings.Instance.getLuisEndpointSettings());
+                MergeLuisEndpointsFromOverridesFile(AdditionalVoiceAssistantSettings.Instance.getLuisEndpointSettings());
 
             }
             catch (Exception ex)
@@ -470,7 +470,7 @@ namespace Recognition
         /// Follows the same ordering and wildcard rules as the speech merge, applied to the LUIS
         /// endpoint, appId, key and slot.
         /// </summary>
-        private void MergeLuisEndpointsFromOveridesFile(List<LuisEndpointServiceDefinition> luisOverrides)
+        private void MergeLuisEndpointsFromOverridesFile(List<LuisEndpointServiceDefinition> luisOverrides)
         {
             // Set some defaults
             LuisEndpointServiceDefinition luisEndpoint = new LuisEndpointServiceDefinition();

@@ -95,7 +95,7 @@ namespace Recognition.Speech
 			// Definitions are gathered in the background so Enable returns at once.
 			// RecognizeOnceAsync gathers them synchronously if this has not finished, and the
 			// HasGathered check stops a second fetch.
-			Task.Run(() => GatherServiceDefitions());
+			Task.Run(() => GatherServiceDefinitions());
 			return true;
 		}
 
@@ -238,7 +238,7 @@ namespace Recognition.Speech
 			{
 				// Runs only until the first recognizer is created. Later calls reuse it with the
 				// same endpoint.
-				GatherServiceDefitions();
+				GatherServiceDefinitions();
 				List<SpeechEndpointServiceDefinition> definitions = ServiceDefinitionsGatherer.Instance.GetSpeechServiceDefinitions();
 				// A null or empty list counts as a setup failure, not a runtime error.
 				if ((definitions == null) || !definitions.Any())
@@ -385,7 +385,7 @@ namespace Recognition.Speech
 			}
 			return true;
 		}
-		private void GatherServiceDefitions()
+		private void GatherServiceDefinitions()
 		{
 			if (!ServiceDefinitionsGatherer.Instance.HasGathered)
 			{ ServiceDefinitionsGatherer.Instance.GatherFromKeyService(_productName, _productVersion, _recognitionLanguage); }
