@@ -54,7 +54,7 @@ namespace IxvaDor.Forms
             resources.ApplyResources(EmailTextBox, "EmailTextBox");
             EmailTextBox.ForeColor = SystemColors.ControlText;
             EmailTextBox.Name = "EmailTextBox";
-            EmailTextBox.TextChanged += NameIdentifierTextBox_TextChanged;
+            EmailTextBox.TextChanged += EmailTextBox_TextChanged;
             //
             // ViewReportLink
             //

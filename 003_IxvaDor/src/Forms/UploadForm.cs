@@ -123,7 +123,7 @@ namespace IxvaDor.Forms
         /// On-change listener that disables the upload button
         /// when there is no data in <see cref="EmailTextBox"/>.
         /// </summary>
-        private void NameIdentifierTextBox_TextChanged(object sender, EventArgs e)
+        private void EmailTextBox_TextChanged(object sender, EventArgs e)
         {
             // Any non-empty text, including spaces only, enables the upload.
             UploadButton.Enabled = EmailTextBox.Text.Length != 0;

@@ -68,7 +68,7 @@ namespace IxvaDor.Forms
         {
             // DoWork runs on a worker thread, so zipping and uploading never block the UI.
             // Anything they touch on a control must go through Invoke.
-            uploadThread.DoWork += (StartUploadAsync);
+            uploadThread.DoWork += ZipAndUploadReport;
             uploadThread.RunWorkerCompleted += OnUploadThreadCompleted;
         }
 
@@ -80,7 +80,7 @@ namespace IxvaDor.Forms
             // These handlers can run off the UI thread, because the upload is started from the
             // worker thread. Both handlers marshal to the UI.
             m_webClient.UploadProgressChanged += OnUploadProgressChanged;
-            m_webClient.UploadFileCompleted += OnUploadCompletedSuccessfully;
+            m_webClient.UploadFileCompleted += OnUploadFileCompleted;
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace IxvaDor.Forms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void StartUploadAsync(object sender, DoWorkEventArgs e)
+        private void ZipAndUploadReport(object sender, DoWorkEventArgs e)
         {
             // Zip the report
             ZipReport();
@@ -139,7 +139,7 @@ namespace IxvaDor.Forms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnUploadCompletedSuccessfully(object sender, AsyncCompletedEventArgs e)
+        private void OnUploadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             // This handler runs for failed uploads as well as successful ones. A cancelled upload
             // ends here too, once the user has closed the program.
