@@ -70,21 +70,21 @@ namespace IxvaDor.Localizing
         public static string FallbackToSupportedThreeLettersAbbrev(string language)
         {
             // The Locale folder beside the executable must exist, or GetDirectories throws.
-            var dirs = Directory.GetDirectories(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty, "Locale"));
+            var localeDirectories = Directory.GetDirectories(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty, "Locale"));
             
-            foreach (var locale in dirs)
+            foreach (var localeDirectory in localeDirectories)
             {
                 // The first pass needs an exact, case-sensitive folder name match.
-                if (Path.GetFileName(locale).Equals(language))
+                if (Path.GetFileName(localeDirectory).Equals(language))
                     return language;
             }
 
             // The second pass compares only the first two letters, ignoring case, and the first
             // folder returned wins. For example, "fra" matches "FRC" and yields "frc".
             string shortLanguage = language.Substring(0, 2);
-            foreach (var locale in dirs)
+            foreach (var localeDirectory in localeDirectories)
             {
-                var folder = Path.GetFileName(locale);
+                var folder = Path.GetFileName(localeDirectory);
                 if (string.Equals(shortLanguage, folder.Substring(0, 2), StringComparison.OrdinalIgnoreCase))
                 {
                     FSLogging.Logging.FSLogInformation(Logger.General, language,
