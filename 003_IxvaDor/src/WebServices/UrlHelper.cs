@@ -14,7 +14,6 @@ namespace WebServices
                 var urlOverride = registryKey.GetValue(componentName);
                 if (urlOverride == null)
                     urlOverride = "";
-                registryKey.Close();
                 return urlOverride.ToString();
             }
         }
