@@ -84,7 +84,7 @@ namespace IxvaDor.Forms
         }
 
         /// <summary>
-        /// Function to stop the report logging session and close the copy the log to the report directory.
+        /// Function to stop the report logging session and copy the log to the report directory.
         /// </summary>
         public void CloseLoggingSessionAndCopyToReport()
         {

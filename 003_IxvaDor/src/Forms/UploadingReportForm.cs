@@ -264,7 +264,7 @@ namespace IxvaDor.Forms
         }
 
         /// <summary>
-        /// Function that displays a message box, Stops the upload threads, and closes the form.
+        /// Function that displays a message box and closes the form.
         /// </summary>
         private void ZippingReportExceptionDialog()
         {
